@@ -17,14 +17,13 @@ namespace Plugin.App.EventHandlers
     {
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
 
-        public ReportHandler(ILogger logger, INGeniusClient client, INotificationService notificationService)
+        public ReportHandler(ILogger logger, Func<INGeniusClient> client, INotificationService notificationService)
         {
-            // The client is the one injected at creation and is not rebuilt when the configuration
-            // changes.
+            // Each report builds its client from the current configuration.
             notificationService.CafeSessionClosing
                 .Subscribe(args =>
                 {
-                    var (_, error) = client.Report(ReportType.ZReport);
+                    var (_, error) = client().Report(ReportType.ZReport);
 
                     // A report error is only logged and does not block closing the session.
                     if (error != null)

@@ -214,9 +214,8 @@ namespace Plugin.App.Processors
         {
             try
             {
-                // Local time here, while Pay uses UTC; the polling loop below compares against
-                // DateTime.Now.
-                _currentTime = DateTime.Now;
+                // The deadline is 40 seconds from the start, in UTC as in Pay and PaymentCheck.
+                _currentTime = DateTime.UtcNow.AddSeconds(40);
 
                 // orderId must have a value, and the order must hold a transaction stored by Pay,
                 // or the lines below throw.
@@ -288,7 +287,7 @@ namespace Plugin.App.Processors
                 {
                     Thread.Sleep(TimeSpan.FromSeconds(2));
 
-                    if (DateTime.Now > _currentTime)
+                    if (DateTime.UtcNow > _currentTime)
                     {
                         throw new PaymentActionFailedException("Timeout payment operation, retry?", false);
                     }

@@ -61,10 +61,8 @@ namespace Plugin.App.Services
             }
             catch (System.Exception ex)
             {
-                // The log text is shared with the configuration dialog, so it names the settings
-                // window even for the tips dialog.
                 _logger.Error(ex,
-                    "There was a crash when opening the plugin settings window: {exMessage}", ex.Message);
+                    "There was a crash when opening the plugin tips window: {exMessage}", ex.Message);
             }
         }
     }

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Reactive.Subjects;
+using Newtonsoft.Json;
+
+namespace Plugin.Sdk.Services
+{
+    /// <summary>
+    /// Keeps the settings of type T in a JSON file beside the plug-in; a missing file gives the defaults.
+    /// </summary>
+    public class ConfigurationService<T> where T : new()
+    {
+        private readonly string _path = Path.Combine(
+            Path.GetDirectoryName(typeof(T).Assembly.Location), typeof(T).Name + ".json");
+
+        private readonly Subject<T> _changed = new Subject<T>();
+
+        /// <summary>
+        /// Fires with the new settings after each save.
+        /// </summary>
+        public IObservable<T> Changed => _changed;
+
+        public T Get()
+        {
+            return File.Exists(_path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path)) : new T();
+        }
+
+        public void Save(T configuration)
+        {
+            File.WriteAllText(_path, JsonConvert.SerializeObject(configuration, Formatting.Indented));
+            _changed.OnNext(configuration);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.Reactive;
+using Clients.NGenius.Models;
+using Plugin.Sdk.Services;
+using ReactiveUI;
+using Resto.Front.Api.UI;
+
+namespace Plugin.App.Wpf.ViewModels
+{
+    /// <summary>
+    /// The settings window: Save hands the terminal settings to the configuration service, which writes the
+    /// settings file and tells the payment system to rebuild its client.
+    /// </summary>
+    public class ConfigurationViewModel : ReactiveObject
+    {
+        public ConfigurationViewModel(IViewManager viewManager, ConfigurationService<NGeniusConfiguration> configurationService)
+        {
+            var configuration = configurationService.Get();
+            Address = configuration.Address;
+            Debug = configuration.Debug;
+            Save = ReactiveCommand.Create(() => configurationService.Save(new NGeniusConfiguration { Address = Address, Debug = Debug }));
+        }
+
+        public string Address { get; set; }
+
+        public bool Debug { get; set; }
+
+        public ReactiveCommand<Unit, Unit> Save { get; }
+    }
+}
