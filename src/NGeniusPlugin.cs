@@ -17,7 +17,7 @@ namespace Plugin.App
     {
         public NGeniusPlugin() : base(builder =>
         {
-            // A client is built for each use, from the current settings unless a configuration is passed.
+            // A client for each use, with the current settings unless a configuration is passed.
             builder.Register(c => c.Resolve<ConfigurationService<NGeniusConfiguration>>().Get());
             builder.RegisterType<NGeniusClient>().As<INGeniusClient>();
             builder.RegisterType<ViewService>().As<IViewService>();

@@ -15,15 +15,9 @@ namespace Plugin.Sdk.Services
 
         private readonly Subject<T> _changed = new Subject<T>();
 
-        /// <summary>
-        /// Fires with the new settings after each save.
-        /// </summary>
         public IObservable<T> Changed => _changed;
 
-        public T Get()
-        {
-            return File.Exists(_path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path)) : new T();
-        }
+        public T Get() => File.Exists(_path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(_path)) : new T();
 
         public void Save(T configuration)
         {

@@ -8,8 +8,7 @@ using Plugin.Sdk.Wpf.Interfaces;
 namespace Plugin.Sdk.Wpf
 {
     /// <summary>
-    /// Shows the view of a view model (Wpf.ViewModels.XViewModel gives Wpf.Views.XView) as a modal window on
-    /// its own STA thread, and waits until it closes. A failure there is thrown to the caller.
+    /// Shows Wpf.Views.XView for Wpf.ViewModels.XViewModel as a modal window on its own STA thread.
     /// </summary>
     public class DialogService : IDialogService
     {

@@ -14,9 +14,8 @@ using Serilog;
 namespace Plugin.Sdk
 {
     /// <summary>
-    /// The plug-in's start: builds the container with the host's services and the plug-in's own registrations,
-    /// creates every [Precreation] class of the plug-in and registers the payment systems among them with the
-    /// host. Dispose releases the registrations, then the container and all it created.
+    /// Builds the container, creates the [Precreation] classes and registers the payment systems among them with
+    /// the host; Dispose releases all of it.
     /// </summary>
     public abstract class PluginBase : IFrontPlugin
     {
@@ -25,13 +24,12 @@ namespace Plugin.Sdk
         protected PluginBase(Action<ContainerBuilder> register)
         {
             var operations = Resto.Front.Api.PluginContext.Operations;
-            var folder = Path.GetDirectoryName(GetType().Assembly.Location);
             var builder = new ContainerBuilder();
             builder.RegisterInstance(operations);
             builder.RegisterInstance(Resto.Front.Api.PluginContext.Notifications);
             builder.RegisterInstance(operations.GetCredentials());
             builder.RegisterInstance<ILogger>(new LoggerConfiguration()
-                .WriteTo.File(Path.Combine(folder, "logs", "plugin.log")).CreateLogger());
+                .WriteTo.File(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "logs", "plugin.log")).CreateLogger());
             builder.RegisterGeneric(typeof(ConfigurationService<>)).SingleInstance();
             builder.RegisterType<DialogService>().As<IDialogService>();
 
@@ -63,9 +61,6 @@ namespace Plugin.Sdk
             _disposables.Add(container);
         }
 
-        public void Dispose()
-        {
-            _disposables.Dispose();
-        }
+        public void Dispose() => _disposables.Dispose();
     }
 }

@@ -3,7 +3,7 @@ using System;
 namespace Plugin.Sdk.Attributes
 {
     /// <summary>
-    /// The plug-in's start creates an instance of the class, which lives until the plug-in stops.
+    /// The plug-in's start creates the class.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class PrecreationAttribute : Attribute
@@ -14,7 +14,7 @@ namespace Plugin.Sdk.Attributes
 namespace Plugin.Sdk.Interfaces
 {
     /// <summary>
-    /// A class that handles front-office events for as long as it exists.
+    /// Handles front-office events while it exists.
     /// </summary>
     public interface IEventsHandler
     {

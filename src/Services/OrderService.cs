@@ -10,8 +10,7 @@ using Resto.Front.Api.Data.Security;
 namespace Plugin.App.Services
 {
     /// <summary>
-    /// Stores the data sent through RxOrderSubject on the orders, as JSON under its key, from its creation until
-    /// the plug-in stops; reads it back as a given type.
+    /// Stores the data sent through RxOrderSubject on the orders as JSON, until the plug-in stops.
     /// </summary>
     internal class OrderService : IOrderService, IDisposable
     {
@@ -32,10 +31,7 @@ namespace Plugin.App.Services
             return json == null ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }
 
-        public void Dispose()
-        {
-            _subscription.Dispose();
-        }
+        public void Dispose() => _subscription.Dispose();
 
         private void Handle(OrderExternalData data)
         {

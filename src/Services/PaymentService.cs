@@ -9,10 +9,7 @@ namespace Plugin.App.Services
     {
         private readonly IOperationService _operationService;
 
-        public PaymentService(IOperationService operationService)
-        {
-            _operationService = operationService;
-        }
+        public PaymentService(IOperationService operationService) => _operationService = operationService;
 
         public IPaymentType GetPayment(string paymentKey)
         {

@@ -62,9 +62,6 @@ namespace Plugin.App.Services
             return true;
         }
 
-        /// <summary>
-        /// The order's tips donation type that N-Genius can pay, or null.
-        /// </summary>
         private IDonationType GetTipsType(IOperationService operationService, Guid orderId)
         {
             var paymentType = _paymentService.GetPayment(PaymentKey);

@@ -1,7 +1,6 @@
-// The example: does the front office's part and nothing more. It sets up the in-memory front, starts the
-// plug-in, and reads the cashier's commands from standard input.
+// The example host: sets up the in-memory front, starts the plug-in and takes the cashier's commands.
 using System;
-using System.Globalization;
+using System.Collections.Generic;
 using System.Linq;
 using Plugin.App;
 using Resto.Front.Api;
@@ -16,48 +15,32 @@ namespace FrontHost
         public static void Main()
         {
             var front = new Front();
-            var card = front.AddPaymentType("N-Genius", "NGeniusPayment");
+            var card = front.AddPaymentType("NGeniusPayment");
             front.AddTipsType(card);
             front.OpenCafeSession();
             var order = front.AddOrder(150);
             IOrder paid = null;
-            var viewManager = new Program();
             PluginContext.Operations = front;
             PluginContext.Notifications = front;
             var plugin = new NGeniusPlugin();
-            Console.WriteLine("Commands: order SUM, pay SUM (0 is the rest), refund, menu, close, quit");
+            var commands = new Dictionary<string, Action<string>>
+            {
+                ["order"] = sum => order = front.AddOrder(decimal.Parse(sum)),
+                ["pay"] = sum => { front.Pay(order, card, decimal.Parse(sum), new Program()); paid = order; },
+                ["refund"] = _ => front.ReturnPayment(paid, card, new Program()),
+                ["menu"] = _ => front.Buttons.Values.Single()((new Program(), null)),
+                ["close"] = _ => front.CloseCafeSession(),
+                ["quit"] = _ => plugin.Dispose(),
+            };
+            Console.WriteLine("Commands: " + string.Join(", ", commands.Keys));
             Print(front, order);
 
-            string line;
-            while ((line = Console.ReadLine()) != null)
+            for (var words = new[] { "" }; words[0] != "quit";)
             {
-                var words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                words = (Console.ReadLine() ?? "quit").Split(' ');
                 try
                 {
-                    switch (words.FirstOrDefault())
-                    {
-                        case "order":
-                            order = front.AddOrder(decimal.Parse(words[1], CultureInfo.InvariantCulture));
-                            break;
-                        case "pay":
-                            front.Pay(order, card, decimal.Parse(words[1], CultureInfo.InvariantCulture), viewManager);
-                            paid = order;
-                            break;
-                        case "refund":
-                            front.ReturnPayment(paid, card, viewManager);
-                            break;
-                        case "menu":
-                            front.Buttons.Values.Single()((viewManager, null));
-                            break;
-                        case "close":
-                            front.CloseCafeSession();
-                            break;
-                        case "quit":
-                            plugin.Dispose();
-                            break;
-                        default:
-                            continue;
-                    }
+                    commands[words[0]](words.Last());
                 }
                 catch (Exception ex)
                 {
@@ -65,32 +48,23 @@ namespace FrontHost
                 }
 
                 Print(front, order);
-                if (words[0] == "quit")
-                {
-                    return;
-                }
             }
         }
 
         public bool ShowYesNoPopup(string title, string text, string yesText, string noText)
         {
             Console.WriteLine($"{title}: {text} [y/n]");
-            return Console.ReadLine()?.Trim() == "y";
+            return Console.ReadLine() == "y";
         }
 
         private static void Print(Front front, IOrder order)
         {
-            Console.WriteLine($"Order {order.Number}: sum {order.ResultSum}; payments: "
-                + string.Join(", ", order.Payments.Select(p => $"{p.Type.Name} {p.Sum}"))
-                + "; donations: " + string.Join(", ", order.Donations.Select(d => $"{d.Sum} by {d.Type.Name}")));
-            Console.WriteLine($"Info for reports: {front.InfoForReports}");
-            foreach (var data in front.ExternalData)
-            {
-                Console.WriteLine($"External data of order {front.TryGetOrderById(data.Key.orderId).Number}, {data.Key.key}: {data.Value}");
-            }
-
-            Console.WriteLine($"Payment systems: {string.Join(", ", front.PaymentSystems.Select(p => p.PaymentSystemKey))}; "
-                + $"menu: {string.Join(", ", front.Buttons.Keys)}; cafe session open: {front.IsCafeSessionOpen}");
+            Console.WriteLine($"Order {order.Number}: sum {order.ResultSum}; payments: {Join(order.Payments.Select(p => p.Sum))}; "
+                + $"donations: {Join(order.Donations.Select(d => $"{d.Sum} by {d.Type.PaymentSystemKey}"))}; info for reports: {front.InfoForReports}\n"
+                + $"External data: {Join(front.ExternalData)}\nPayment systems: {Join(front.PaymentSystems.Select(p => p.PaymentSystemKey))}; "
+                + $"menu: {Join(front.Buttons.Keys)}; cafe sessions: {front.GetCafeSessions().Count()}");
         }
+
+        private static string Join<T>(IEnumerable<T> items) => string.Join(", ", items);
     }
 }

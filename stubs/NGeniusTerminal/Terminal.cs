@@ -1,5 +1,4 @@
-// Stand-in for the N-Genius card terminal, a device these machines lack: an HTTP server on a loopback address
-// that speaks the README's protocol, runs one transaction at a time and presents its own card after a delay.
+// Stand-in for the N-Genius card terminal: the README's protocol on a loopback address.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,24 +36,15 @@ namespace NGeniusTerminal
 
         public static void Main(string[] args)
         {
-            var address = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : "http://127.0.0.1:8085/";
-            var cardSeconds = Option(args, "--card-seconds", 3);
-            var limit = Option(args, "--limit", 100000);
+            var address = args.Length > 0 ? args[0] : "http://127.0.0.1:8085/";
+            var cardSeconds = args.Length > 1 ? int.Parse(args[1]) : 3;
+            var limit = args.Length > 2 ? long.Parse(args[2]) : 100000;
             new Terminal(address, TimeSpan.FromSeconds(cardSeconds), limit);
-            Console.WriteLine($"Terminal on {address}: the card comes {cardSeconds} s after a start; its limit is {limit}");
+            Console.WriteLine($"Terminal on {address}, card after {cardSeconds} s, limit {limit}");
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public void Dispose()
-        {
-            _listener.Close();
-        }
-
-        private static long Option(string[] args, string name, long value)
-        {
-            var index = Array.IndexOf(args, name);
-            return index >= 0 ? long.Parse(args[index + 1]) : value;
-        }
+        public void Dispose() => _listener.Close();
 
         private void Serve()
         {
@@ -86,10 +76,7 @@ namespace NGeniusTerminal
 
                 var text = answer.ToString(Formatting.None);
                 Console.WriteLine($"{string.Join("/", path)} {body} -> {context.Response.StatusCode} {text}");
-                var bytes = Encoding.UTF8.GetBytes(text);
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                context.Response.Close(Encoding.UTF8.GetBytes(text), false);
             }
         }
 
@@ -110,17 +97,17 @@ namespace NGeniusTerminal
                     return request;
                 case "status":
                     return _current ?? _last ?? new JObject { ["InProgress"] = false };
-                case "result":
-                    return _bySourceId.TryGetValue(path[1], out var transaction)
-                        ? transaction
-                        : throw new InvalidOperationException("No transaction " + path[1]);
                 case "cancel":
                     if (_current != null)
                     {
                         Finish(false, null, "Cancelled");
                     }
 
-                    return _last ?? new JObject { ["InProgress"] = false };
+                    goto case "status";
+                case "result":
+                    return _bySourceId.TryGetValue(path[1], out var transaction)
+                        ? transaction
+                        : throw new InvalidOperationException("No transaction " + path[1]);
                 case "report":
                     return Report();
                 default:
@@ -128,9 +115,7 @@ namespace NGeniusTerminal
             }
         }
 
-        /// <summary>
-        /// Once the card delay is over, the transaction in progress is approved or declined.
-        /// </summary>
+        // Once the card is presented, the transaction in progress is approved or declined.
         private void PresentCard()
         {
             if (_current == null || DateTime.UtcNow < _cardAt)
@@ -139,30 +124,16 @@ namespace NGeniusTerminal
             }
 
             var amount = (long)_current["Amount"];
-            var approvedSales = _bySourceId.Values.Where(t => (string)t["Type"] == "Sale" && (bool)t["Success"]).ToList();
-            switch ((string)_current["Type"])
+            var sales = _bySourceId.Values.Where(t => (string)t["Type"] == "Sale" && (bool)t["Success"]);
+            var original = (string)_current["VoidOriginalId"];
+            var type = (string)_current["Type"];
+            var refusal = type == "Sale" ? (amount > _limit ? "over the card limit" : null)
+                : type == "Refund" ? (sales.Any(t => (string)t["AuthCode"] == (string)_current["RefundApprovalCode"] && amount <= (long)t["Amount"]) ? null : "no approved sale of this amount for its approval code")
+                : sales.Any(t => (string)t["Sourceid"] == original) && _voided.Add(original) ? null : "no approved sale to void";
+            if (refusal != null)
             {
-                case "Sale" when amount > _limit:
-                    Finish(false, "Declined", "Declined: over the card limit");
-                    return;
-                case "Refund":
-                    var sale = approvedSales.FirstOrDefault(t => (string)t["AuthCode"] == (string)_current["RefundApprovalCode"]);
-                    if (sale == null || amount > (long)sale["Amount"])
-                    {
-                        Finish(false, "Declined", "Declined: no approved sale of this amount for the approval code");
-                        return;
-                    }
-
-                    break;
-                case "Void":
-                    var original = (string)_current["VoidOriginalId"];
-                    if (!approvedSales.Any(t => (string)t["Sourceid"] == original) || !_voided.Add(original))
-                    {
-                        Finish(false, "Declined", "Declined: no approved sale to void");
-                        return;
-                    }
-
-                    break;
+                Finish(false, "Declined", "Declined: " + refusal);
+                return;
             }
 
             _current["AuthCode"] = (++_receiptNo * 7919 % 1000000).ToString("D6");
@@ -180,14 +151,10 @@ namespace NGeniusTerminal
             _current["InProgress"] = false;
             _current["ResultCode"] = resultCode;
             _current["ResultCodeDescription"] = description;
-            Console.WriteLine($"{_current["Type"]} {_current["Sourceid"]} of {_current["Amount"]}: {description}");
             _last = _current;
             _current = null;
         }
 
-        /// <summary>
-        /// The count and total of the approved sales, refunds and voids since the last Z report.
-        /// </summary>
         private JObject Report()
         {
             var text = "Z report: " + string.Join("; ", new[] { "Sale", "Refund", "Void" }.Select(type =>
@@ -196,7 +163,6 @@ namespace NGeniusTerminal
                 return $"{type} {done.Count}, total {done.Sum(t => (long)t["Amount"])}";
             }));
             _sinceReport.Clear();
-            Console.WriteLine(text);
             return new JObject { ["Success"] = true, ["InProgress"] = false, ["DisplayText"] = text };
         }
     }

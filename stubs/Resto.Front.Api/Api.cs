@@ -1,4 +1,4 @@
-// Stand-in for the front office's plug-in API (Resto.Front.Api): only the members that the plug-in calls.
+// Stand-in for the front office's API: the members that the plug-in calls.
 using System;
 using System.Collections.Generic;
 using Resto.Front.Api.Data.Organization;
@@ -9,16 +9,10 @@ using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api
 {
-    /// <summary>
-    /// The class that the front office creates when it loads a plug-in.
-    /// </summary>
     public interface IFrontPlugin : IDisposable
     {
     }
 
-    /// <summary>
-    /// The front office's services, set before the plug-in's entry class is created.
-    /// </summary>
     public static class PluginContext
     {
         public static IOperationService Operations { get; set; }
@@ -38,21 +32,12 @@ namespace Resto.Front.Api
 
     public interface IOperationService
     {
-        /// <summary>
-        /// The button stays in the plugins menu until the returned handle is disposed.
-        /// </summary>
         IDisposable AddButtonToPluginsMenu(string caption, Action<(IViewManager viewManager, IReceiptPrinter printer)> callback);
 
-        /// <summary>
-        /// The payment system stays registered until the returned handle is disposed.
-        /// </summary>
         IDisposable RegisterPaymentSystem(IPaymentProcessor paymentProcessor);
 
         IEnumerable<ICafeSession> GetCafeSessions();
 
-        /// <summary>
-        /// Null for an unknown id.
-        /// </summary>
         IOrder TryGetOrderById(Guid orderId);
 
         ICredentials GetCredentials();
@@ -67,17 +52,11 @@ namespace Resto.Front.Api
 
         void AddOrderExternalData(Guid orderId, string key, string value, ICredentials credentials);
 
-        /// <summary>
-        /// Null when the order holds nothing under the key.
-        /// </summary>
         string TryGetOrderExternalDataByKey(Guid orderId, string key);
 
         void DeleteOrderExternalData(Guid orderId, string key, ICredentials credentials);
     }
 
-    /// <summary>
-    /// A payment system: the front office calls it for the payments of the types bound to its key.
-    /// </summary>
     public interface IPaymentProcessor
     {
         string PaymentSystemKey { get; }
@@ -136,11 +115,7 @@ namespace Resto.Front.Api.Data.Orders
 
     public interface IDonationItem
     {
-        IDonationType DonationType { get; }
-
-        /// <summary>
-        /// The payment type that pays the donation.
-        /// </summary>
+        // The payment type that pays the donation.
         IPaymentType Type { get; }
 
         decimal Sum { get; }
@@ -153,18 +128,11 @@ namespace Resto.Front.Api.Data.Payments
     {
         Guid Id { get; }
 
-        string Name { get; }
-
-        /// <summary>
-        /// The key of the payment system that processes payments of this type.
-        /// </summary>
         string PaymentSystemKey { get; }
     }
 
     public interface IDonationType
     {
-        Guid Id { get; }
-
         IEnumerable<IPaymentType> PaymentTypes { get; }
     }
 
@@ -206,9 +174,6 @@ namespace Resto.Front.Api.UI
 
 namespace Resto.Front.Api.Exceptions
 {
-    /// <summary>
-    /// A payment action failed; the front office shows the message to the cashier.
-    /// </summary>
     public class PaymentActionFailedException : Exception
     {
         public PaymentActionFailedException(string message, bool canRetry) : base(message)
@@ -221,9 +186,6 @@ namespace Resto.Front.Api.Extensions
 {
     public static class OperationServiceExtensions
     {
-        /// <summary>
-        /// Like TryGetOrderById, but an unknown id throws.
-        /// </summary>
         public static IOrder GetOrderById(this IOperationService operationService, Guid orderId)
         {
             return operationService.TryGetOrderById(orderId) ?? throw new ArgumentException("No order " + orderId);

@@ -1,5 +1,4 @@
-// Stand-in for the front office itself: a small in-memory front that keeps orders, payment and tips types,
-// the cafe session, order external data, menu buttons and payment systems, and does the cashier's steps.
+// Stand-in for the front office: an in-memory front, with the cashier's steps.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Reactive.Subjects;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Security;
-using Resto.Front.Api.Extensions;
 using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api.InMemory
@@ -16,13 +14,12 @@ namespace Resto.Front.Api.InMemory
     public class Front : IOperationService, INotificationService, IPaymentDataContext, ICredentials
     {
         private readonly Subject<ICafeSession> _cafeSessionClosing = new Subject<ICafeSession>();
-        private readonly List<Order> _orders = new List<Order>();
+        private readonly List<IOrder> _orders = new List<IOrder>();
         private readonly List<IPaymentType> _paymentTypes = new List<IPaymentType>();
         private readonly List<IDonationType> _tipsTypes = new List<IDonationType>();
         private readonly List<ICafeSession> _cafeSessions = new List<ICafeSession>();
 
-        public Dictionary<string, Action<(IViewManager viewManager, IReceiptPrinter printer)>> Buttons { get; } =
-            new Dictionary<string, Action<(IViewManager viewManager, IReceiptPrinter printer)>>();
+        public Dictionary<string, Action<(IViewManager, IReceiptPrinter)>> Buttons { get; } = new Dictionary<string, Action<(IViewManager, IReceiptPrinter)>>();
 
         public List<IPaymentProcessor> PaymentSystems { get; } = new List<IPaymentProcessor>();
 
@@ -32,24 +29,19 @@ namespace Resto.Front.Api.InMemory
 
         public IObservable<ICafeSession> CafeSessionClosing => _cafeSessionClosing;
 
-        public IPaymentType AddPaymentType(string name, string paymentSystemKey)
+        public IPaymentType AddPaymentType(string paymentSystemKey)
         {
-            var type = new PaymentType { Id = Guid.NewGuid(), Name = name, PaymentSystemKey = paymentSystemKey };
+            var type = new PaymentType { Id = Guid.NewGuid(), PaymentSystemKey = paymentSystemKey };
             _paymentTypes.Add(type);
             return type;
         }
 
         public void AddTipsType(params IPaymentType[] paymentTypes)
         {
-            _tipsTypes.Add(new DonationType { Id = Guid.NewGuid(), PaymentTypes = paymentTypes });
+            _tipsTypes.Add(new TipsType { PaymentTypes = paymentTypes });
         }
 
-        public void OpenCafeSession()
-        {
-            _cafeSessions.Add(new CafeSession { Number = _cafeSessions.Count + 1 });
-        }
-
-        public bool IsCafeSessionOpen => _cafeSessions.Any();
+        public void OpenCafeSession() => _cafeSessions.Add(new CafeSession { Number = _cafeSessions.Count + 1 });
 
         public IOrder AddOrder(decimal sum)
         {
@@ -60,23 +52,19 @@ namespace Resto.Front.Api.InMemory
 
         public IPaymentItem AddPayment(IOrder order, IPaymentType type, decimal sum)
         {
-            var item = new PaymentItem { Id = Guid.NewGuid(), Type = type, Sum = sum };
+            var item = new Item { Id = Guid.NewGuid(), Type = type, Sum = sum };
             order.Payments.Add(item);
             return item;
         }
 
-        /// <summary>
-        /// The cashier adds a payment of the type (a sum of 0 is set by the payment system) and pays it. A
-        /// payment that fails is taken off the order again.
-        /// </summary>
+        // The cashier adds a payment and pays it; a failed one is taken off.
         public void Pay(IOrder order, IPaymentType type, decimal sum, IViewManager viewManager)
         {
-            var processor = PaymentSystems.Single(p => p.PaymentSystemKey == type.PaymentSystemKey);
             var item = AddPayment(order, type, sum);
             try
             {
-                processor.OnPaymentAdded(order, item, null, this, null, viewManager, this);
-                processor.Pay(item.Sum, this.GetOrderById(order.Id), item, Guid.NewGuid(), null, null, this, null, viewManager, this);
+                PaymentSystem(type).OnPaymentAdded(order, item, null, this, null, viewManager, this);
+                PaymentSystem(type).Pay(item.Sum, order, item, Guid.NewGuid(), null, null, this, null, viewManager, this);
             }
             catch
             {
@@ -85,14 +73,10 @@ namespace Resto.Front.Api.InMemory
             }
         }
 
-        /// <summary>
-        /// The cashier returns the order's last payment of the type.
-        /// </summary>
         public void ReturnPayment(IOrder order, IPaymentType type, IViewManager viewManager)
         {
             var item = order.Payments.Last(p => p.Type == type);
-            PaymentSystems.Single(p => p.PaymentSystemKey == type.PaymentSystemKey)
-                .ReturnPayment(item.Sum, order.Id, type.Id, Guid.NewGuid(), null, null, null, viewManager, this);
+            PaymentSystem(type).ReturnPayment(item.Sum, order.Id, type.Id, Guid.NewGuid(), null, null, null, viewManager, this);
             order.Payments.Remove(item);
         }
 
@@ -126,19 +110,16 @@ namespace Resto.Front.Api.InMemory
 
         public void ChangePaymentItemSum(decimal sum, bool? isProcessed, bool? isPrepay, IPaymentItem paymentItem, IOrder order, ICredentials credentials)
         {
-            Check(credentials);
-            ((PaymentItem)paymentItem).Sum = sum;
+            ((Item)paymentItem).Sum = sum;
         }
 
         public void AddDonation(ICredentials credentials, IOrder order, IDonationType donationType, IPaymentType paymentType, decimal sum)
         {
-            Check(credentials);
-            order.Donations.Add(new DonationItem { DonationType = donationType, Type = paymentType, Sum = sum });
+            order.Donations.Add(new Item { Type = paymentType, Sum = sum });
         }
 
         public void AddOrderExternalData(Guid orderId, string key, string value, ICredentials credentials)
         {
-            Check(credentials);
             ExternalData[(orderId, key)] = value;
         }
 
@@ -149,21 +130,14 @@ namespace Resto.Front.Api.InMemory
 
         public void DeleteOrderExternalData(Guid orderId, string key, ICredentials credentials)
         {
-            Check(credentials);
             ExternalData.Remove((orderId, key));
         }
 
-        public void SetInfoForReports(string data, string cardType)
-        {
-            InfoForReports = data + " " + cardType;
-        }
+        public void SetInfoForReports(string data, string cardType) => InfoForReports = data + " " + cardType;
 
-        private void Check(ICredentials credentials)
+        private IPaymentProcessor PaymentSystem(IPaymentType type)
         {
-            if (credentials != this)
-            {
-                throw new UnauthorizedAccessException("Changes to orders need the front's credentials");
-            }
+            return PaymentSystems.Single(p => p.PaymentSystemKey == type.PaymentSystemKey);
         }
 
         private class Order : IOrder
@@ -179,37 +153,24 @@ namespace Resto.Front.Api.InMemory
             public IList<IDonationItem> Donations { get; } = new List<IDonationItem>();
         }
 
-        private class PaymentItem : IPaymentItem
+        private class Item : IPaymentItem, IDonationItem
         {
             public Guid Id { get; set; }
 
             public decimal Sum { get; set; }
 
             public IPaymentType Type { get; set; }
-        }
-
-        private class DonationItem : IDonationItem
-        {
-            public IDonationType DonationType { get; set; }
-
-            public IPaymentType Type { get; set; }
-
-            public decimal Sum { get; set; }
         }
 
         private class PaymentType : IPaymentType
         {
             public Guid Id { get; set; }
 
-            public string Name { get; set; }
-
             public string PaymentSystemKey { get; set; }
         }
 
-        private class DonationType : IDonationType
+        private class TipsType : IDonationType
         {
-            public Guid Id { get; set; }
-
             public IEnumerable<IPaymentType> PaymentTypes { get; set; }
         }
 

@@ -26,9 +26,6 @@ namespace Clients.NGenius.Enums
 
 namespace Clients.NGenius.Models
 {
-    /// <summary>
-    /// A terminal transaction as it goes over the wire: Amount is in minor units, TransactionDate is dd/MM/yyyy.
-    /// </summary>
     public class Transaction
     {
         public string Amount { get; set; }
@@ -71,9 +68,6 @@ namespace Clients.NGenius.Models
 
     public class NGeniusConfiguration
     {
-        /// <summary>
-        /// The terminal's HTTP address, such as http://127.0.0.1:8085/.
-        /// </summary>
         public string Address { get; set; }
 
         public bool Debug { get; set; }
@@ -82,9 +76,6 @@ namespace Clients.NGenius.Models
 
 namespace Clients.NGenius.Exceptions
 {
-    /// <summary>
-    /// The terminal declined the card or the operator stopped the transaction.
-    /// </summary>
     public class NGeniusPaymentCardException : System.Exception
     {
         public NGeniusPaymentCardException(string message, string displayText) : base(message)

@@ -9,9 +9,6 @@ using Newtonsoft.Json.Converters;
 
 namespace Clients.NGenius.Interfaces
 {
-    /// <summary>
-    /// Each call gives the terminal's transaction, or a null transaction and the error; none throws.
-    /// </summary>
     public interface INGeniusClient
     {
         Tuple<Transaction, ErrorMessage> SaleTransaction(Transaction transaction);
@@ -31,8 +28,7 @@ namespace Clients.NGenius.Interfaces
 namespace Clients.NGenius
 {
     /// <summary>
-    /// Speaks to the terminal at the configured address: each command is a POST of JSON to Address + path, and
-    /// the answer is a transaction, or an error with a Message (see README.md).
+    /// Speaks the README's protocol with the terminal; no call throws.
     /// </summary>
     public class NGeniusClient : Interfaces.INGeniusClient
     {
@@ -68,28 +64,22 @@ namespace Clients.NGenius
                 using (var web = new WebClient { Encoding = Encoding.UTF8 })
                 {
                     web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                    var answer = web.UploadString(_configuration.Address.TrimEnd('/') + "/" + path,
-                        transaction == null ? "{}" : JsonConvert.SerializeObject(transaction, Settings));
-                    return Tuple.Create(JsonConvert.DeserializeObject<Transaction>(answer, Settings), (ErrorMessage)null);
+                    try
+                    {
+                        var answer = web.UploadString(_configuration.Address.TrimEnd('/') + "/" + path,
+                            transaction == null ? "{}" : JsonConvert.SerializeObject(transaction, Settings));
+                        return Tuple.Create(JsonConvert.DeserializeObject<Transaction>(answer, Settings), (ErrorMessage)null);
+                    }
+                    catch (WebException ex) when (ex.Response != null)
+                    {
+                        var answer = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                        return Tuple.Create((Transaction)null, JsonConvert.DeserializeObject<ErrorMessage>(answer));
+                    }
                 }
             }
             catch (Exception ex)
             {
-                var error = new ErrorMessage { Message = ex.Message };
-                var response = (ex as WebException)?.Response;
-                if (response != null)
-                {
-                    try
-                    {
-                        JsonConvert.PopulateObject(new StreamReader(response.GetResponseStream()).ReadToEnd(), error);
-                    }
-                    catch (JsonException)
-                    {
-                        // Not an error answer of the terminal: the HTTP error stays the message.
-                    }
-                }
-
-                return Tuple.Create((Transaction)null, error);
+                return Tuple.Create((Transaction)null, new ErrorMessage { Message = ex.Message });
             }
         }
     }

@@ -7,8 +7,7 @@ using Resto.Front.Api.UI;
 namespace Plugin.App.Wpf.ViewModels
 {
     /// <summary>
-    /// The settings window: Save hands the terminal settings to the configuration service, which writes the
-    /// settings file and tells the payment system to rebuild its client.
+    /// The settings window; Save writes the settings, and the payment system rebuilds its client.
     /// </summary>
     public class ConfigurationViewModel : ReactiveObject
     {
