@@ -89,6 +89,9 @@ namespace Plugin.Tests
         {
             var today = Pay(_front.AddOrder(100), 100);
             var sale = Status();
+            Client(_address).SaleTransaction(new Transaction { Amount = "1", Sourceid = "1" });
+            Assert.Throws<Exception>(() => _front.ReturnPayment(today, _card, null));
+            Assert.Equal("Cancelled", Client(_address).CancelTransaction().Item1.ResultCodeDescription);
             _front.ReturnPayment(today, _card, null);
             var voided = Status();
             Assert.Equal((TransactionType.Void, true, sale.Sourceid), (voided.Type, voided.Success, voided.VoidOriginalId));
@@ -110,7 +113,6 @@ namespace Plugin.Tests
             Assert.Equal((10.50m, _card), (order.Donations.Single().Sum, order.Donations.Single().Type));
             Assert.Equal("11050", Status().Amount);
 
-            // With 50 paid already, a payment of 0 becomes 100.
             order = _front.AddOrder(150);
             _front.AddPayment(order, _front.AddPaymentType("Cash"), 50);
             Pay(ConfirmTip(order, "5", "C"), 0);

@@ -136,9 +136,9 @@ namespace Plugin.App.Processors
 
             // The second argument of PaymentActionFailedException is passed as false on every
             // failure path in this class.
-            if (result.Exception != null)
+            if (result.Exception != null || result.Transaction?.Success != true)
             {
-                throw new PaymentActionFailedException(result.Exception.Message, false);
+                throw new PaymentActionFailedException(result.Exception?.Message ?? result.Transaction?.ResultCodeDescription, false);
             }
 
             // Card data is stored on the order only on success; for a refund, ReturnPayment later
@@ -230,7 +230,7 @@ namespace Plugin.App.Processors
                         nameof(ReturnPayment), order.Number, sum);
                 }
 
-                var today = _currentTime.Date;
+                var today = DateTime.Now.Date;
                 // The stored date must be exactly in dd/MM/yyyy format, or ParseExact throws.
                 var originDate = DateTime.ParseExact(originTransaction.TransactionDate, "dd/MM/yyyy",
                     CultureInfo.InvariantCulture);
@@ -271,8 +271,7 @@ namespace Plugin.App.Processors
                     ? !status.InProgress.Value
                     : !(status.Success ?? false);
 
-                // If the terminal is busy, no refund is sent; the code polls the running
-                // transaction and then asks for the result by the new Sourceid.
+                // A busy terminal fails the refund past the cancelling catch below.
                 if (canStartRefund)
                 {
                     var (_, refundError) = _client.RefundTransaction(refundTransaction);
@@ -281,6 +280,10 @@ namespace Plugin.App.Processors
                     {
                         throw new PaymentActionFailedException(refundError.Message, false);
                     }
+                }
+                else
+                {
+                    throw new Exception("The terminal is busy");
                 }
 
                 while (PaymentCheck(_client.StatusTransaction(), viewManager))
@@ -320,7 +323,7 @@ namespace Plugin.App.Processors
             }
             catch (PaymentActionFailedException)
             {
-                // Every failure, including the timeout, cancels the terminal transaction and waits
+                // Every such failure, including the timeout, cancels the terminal transaction and waits
                 // for it to finish before rethrowing.
                 _client.CancelTransaction();
 
@@ -338,8 +341,7 @@ namespace Plugin.App.Processors
         public void OnPaymentAdded(IOrder order, IPaymentItem paymentItem, IUser cashier, IOperationService operationService,
             IReceiptPrinter printer, IViewManager viewManager, IPaymentDataContext context)
         {
-            // _tipPaymentType must be non-null here, or the lambda throws.
-            if (_tipsService.IsConfigurePluginTips(operationService, order.Id)
+            if (_tipPaymentType != null && _tipsService.IsConfigurePluginTips(operationService, order.Id)
                 && order.Donations.All(q => q.Type.Id != _tipPaymentType.Id))
             {
                 // A zero-sum payment is set to whatever is left to pay after the other payments,

@@ -27,8 +27,8 @@ namespace Plugin.App.Services
 
         public TransactionPipelineResult StartTransaction(Guid orderId, decimal amount, IOperationService operationService, IViewManager viewManager)
         {
-            var input = new TransactionPipelineNew { OrderId = orderId, Amount = amount, OperationService = operationService, ViewManager = viewManager };
-            var data = new TransactionPipelineData { OrderId = orderId, OperationService = operationService, ViewManager = viewManager };
+            var input = new TransactionPipelineNew { Amount = amount, OperationService = operationService };
+            var data = new TransactionPipelineData { ViewManager = viewManager };
             var client = _clientFactory();
             try
             {

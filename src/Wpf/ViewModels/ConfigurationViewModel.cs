@@ -2,7 +2,6 @@ using System.Reactive;
 using Clients.NGenius.Models;
 using Plugin.Sdk.Services;
 using ReactiveUI;
-using Resto.Front.Api.UI;
 
 namespace Plugin.App.Wpf.ViewModels
 {
@@ -11,7 +10,7 @@ namespace Plugin.App.Wpf.ViewModels
     /// </summary>
     public class ConfigurationViewModel : ReactiveObject
     {
-        public ConfigurationViewModel(IViewManager viewManager, ConfigurationService<NGeniusConfiguration> configurationService)
+        public ConfigurationViewModel(ConfigurationService<NGeniusConfiguration> configurationService)
         {
             var configuration = configurationService.Get();
             Address = configuration.Address;
