@@ -80,7 +80,7 @@ namespace Plugin.App.Processors
             _credentials = credentials;
             _processorService = processorService;
             // May be null when no payment type matches the key; Pay then skips the tips sum.
-            _tipPaymentType = _paymentService.GetPayment("NGeniusPayment");
+            _tipPaymentType = _paymentService.GetPayment(PaymentSystemKey);
 
             // On every configuration change the client is rebuilt from the container, so later
             // calls use the new terminal settings.
