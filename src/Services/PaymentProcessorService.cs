@@ -27,17 +27,16 @@ namespace Plugin.App.Services
 
         public TransactionPipelineResult StartTransaction(Guid orderId, decimal amount, IOperationService operationService, IViewManager viewManager)
         {
-            var input = new TransactionPipelineNew { Amount = amount, OperationService = operationService };
             var data = new TransactionPipelineData { ViewManager = viewManager };
             var client = _clientFactory();
             try
             {
                 data.Transaction = new Transaction
                 {
-                    Amount = ((int)(input.Amount * 100)).ToString(),
+                    Amount = ((int)(amount * 100)).ToString(),
                     Type = TransactionType.Sale,
                     Success = false,
-                    Sourceid = input.OperationService.GetSourceId()
+                    Sourceid = operationService.GetSourceId()
                 };
                 Check(client.SaleTransaction(data.Transaction));
                 data.Status = TransactionStatus.Process;
