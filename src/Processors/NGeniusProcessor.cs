@@ -136,9 +136,9 @@ namespace Plugin.App.Processors
 
             // The second argument of PaymentActionFailedException is passed as false on every
             // failure path in this class.
-            if (result.Exception != null || result.Transaction?.Success != true)
+            if (result.Exception != null)
             {
-                throw new PaymentActionFailedException(result.Exception?.Message ?? result.Transaction?.ResultCodeDescription, false);
+                throw new PaymentActionFailedException(result.Exception.Message, false);
             }
 
             // Card data is stored on the order only on success; for a refund, ReturnPayment later
@@ -162,6 +162,10 @@ namespace Plugin.App.Processors
                     OrderId = order.Id,
                     Operation = ExternalDataOperation.Add
                 }.SendToOrderService();
+            }
+            else
+            {
+                throw new PaymentActionFailedException(result.Transaction?.ResultCodeDescription, false);
             }
         }
 
